@@ -5,9 +5,7 @@ using System.Globalization;
 using System.Resources;
 using System.Collections.Generic;
 
-using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 
 using Autodesk.Aec.Geometry;
