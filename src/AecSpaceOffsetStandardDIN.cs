@@ -159,6 +159,7 @@ namespace AecSpaceOffsetStandardDIN
             GrossRules().AppendSpaceVoidRule(new RemoveSpaceVoidsFreestandingWallRule());
             GrossRules().AppendBoundingObjectRule(new BoundingObjectRuleGross());
             GrossRules().AppendBoundingAdjacencyRule(new BoundingAdjacencyRuleGross(this));
+            GrossRules().AppendBoundingOpeningRule(new BoundingOpeningRule());
         }
 
         protected override void InitDatabase(Database database, bool isCurrent)

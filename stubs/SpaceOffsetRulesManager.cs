@@ -86,6 +86,8 @@ namespace Autodesk.Aec.SpaceOffsetRulesManager
 
         public List<AecBoundingAdjacencyRule> BoundingAdjacencyRules { get; } = new List<AecBoundingAdjacencyRule>();
 
+        public List<AecBoundingOpeningRule> BoundingOpeningRules { get; } = new List<AecBoundingOpeningRule>();
+
         public void SetSpaceRule(AecSpaceRule rule)
         {
             SpaceRule = rule;
@@ -104,6 +106,11 @@ namespace Autodesk.Aec.SpaceOffsetRulesManager
         public void AppendBoundingAdjacencyRule(AecBoundingAdjacencyRule rule)
         {
             BoundingAdjacencyRules.Add(rule);
+        }
+
+        public void AppendBoundingOpeningRule(AecBoundingOpeningRule rule)
+        {
+            BoundingOpeningRules.Add(rule);
         }
     }
 

@@ -32,6 +32,20 @@ namespace AecSpaceOffsetStandardDIN.Tests
         }
 
         [Fact]
+        public void SetsUpEachRuleInItsSet()
+        {
+            Assert.IsType<SpaceRuleNet>(standard.NetRules().SpaceRule);
+            Assert.IsType<NullSpace>(standard.UsableRules().SpaceRule);
+            AecSpaceOffsetRuleSet gross = standard.GrossRules();
+            Assert.Collection(gross.SpaceVoidRules,
+                              rule => Assert.IsType<RemoveSpaceVoidsAcadRule>(rule),
+                              rule => Assert.IsType<RemoveSpaceVoidsFreestandingWallRule>(rule));
+            Assert.IsType<BoundingObjectRuleGross>(Assert.Single(gross.BoundingObjectRules));
+            Assert.IsType<BoundingAdjacencyRuleGross>(Assert.Single(gross.BoundingAdjacencyRules));
+            Assert.IsType<BoundingOpeningRule>(Assert.Single(gross.BoundingOpeningRules));
+        }
+
+        [Fact]
         public void MakesBothTablesOncePerDrawingAndDropsThemWithIt()
         {
             AecSpaceOffsetClassification spaceTable = standard.SpaceClassification(db);
@@ -60,6 +74,19 @@ namespace AecSpaceOffsetStandardDIN.Tests
             Assert.True(standard.OwnsStyle(standard.SpaceClassification(db).ClassificationDefinitionID));
             Assert.True(standard.OwnsStyle(standard.AreaClassification(db).ClassificationDefinitionID));
             Assert.False(standard.OwnsStyle(db.Add(new Wall())));
+        }
+
+        [Fact]
+        public void SetsTheBoundaryToTheMiddleOfDoorsAndWindows()
+        {
+            AecBoundingOpeningRule rule = Assert.Single(standard.GrossRules().BoundingOpeningRules);
+            Assert.Equal(new[] { typeof(Door), typeof(Window) }, rule.RegisteredTypes);
+            ObjectId room = db.Add(new Space());
+            ObjectId wall = db.Add(new Wall());
+            foreach (ObjectId opening in new[] { db.Add(new Door()), db.Add(new Window()) })
+            {
+                Assert.Equal(AecSpaceOffsetOpeningType.kToCenter, rule.Apply(room, ObjectId.Null, wall, opening).Type);
+            }
         }
     }
 }
