@@ -303,7 +303,7 @@ namespace AecSpaceOffsetStandardDIN
             if (!idSpace.IsNull)
                 spaceClassification = standard.SpaceClassification(idSpace.Database).GetClassificationName(idSpace);
             if (!idAdjSpace.IsNull)
-                adjSpaceClassification = standard.SpaceClassification(idSpace.Database).GetClassificationName(idAdjSpace);
+                adjSpaceClassification = standard.SpaceClassification(idAdjSpace.Database).GetClassificationName(idAdjSpace);
 
             // Falls back to the adjacent offset for any listed pair not matched below, for example
             // an "A" room beside a "D" room. Equal classifications, or "Exterior" against an

@@ -182,10 +182,12 @@ namespace AecSpaceOffsetStandardDIN.Tests
         [InlineData("B", "A", "kOffsetToAdjacent")]
         [InlineData("C", "B", "kOffsetToAdjacent")]
         [InlineData(null, "A", null)]
+        [InlineData("no space", "Exterior", "kOffsetToCenter")]
         public void GrossOffsetsByTheSpaceTypesOfBothSides(string spaceType, string neighbourType, string expected)
         {
+            ObjectId space = spaceType == "no space" ? ObjectId.Null : AddSpace(spaceType);
             ObjectId neighbour = neighbourType == "no neighbour" ? ObjectId.Null : AddSpace(neighbourType);
-            AecSpaceOffsetInfo offset = standard.GrossRules().BoundingAdjacencyRules[0].Apply(AddSpace(spaceType), db.Add(new Wall()), neighbour);
+            AecSpaceOffsetInfo offset = standard.GrossRules().BoundingAdjacencyRules[0].Apply(space, db.Add(new Wall()), neighbour);
             Assert.Equal(expected, offset?.ToString());
         }
     }
