@@ -221,7 +221,7 @@ namespace AecSpaceOffsetStandardDIN
         /// </summary>
         public override bool Apply(ObjectId idSpace, ObjectId idObject)
         {
-            bool bObjectExists = true;
+            bool bBoundsSpace = true;
 
             Database db = idObject.Database;
             using (Transaction t = db.TransactionManager.StartTransaction())
@@ -235,42 +235,42 @@ namespace AecSpaceOffsetStandardDIN
 
                     if (memberType == Autodesk.Aec.Structural.DatabaseServices.MemberType.MtSlab)
                     {
-                        bObjectExists = false;
+                        bBoundsSpace = false;
                     }
                 }
 
                 // Each check runs only while the object is still counted, so the first match ends
                 // the tests. The object is opened again for each type cast.
-                if (bObjectExists == true)
+                if (bBoundsSpace == true)
                 {
                     MassElement massElement =
                         t.GetObject(idObject, OpenMode.ForRead)
                          as MassElement;
                     if (massElement != null)
                     {
-                        bObjectExists = false;
+                        bBoundsSpace = false;
                     }
                 }
 
-                if (bObjectExists == true)
+                if (bBoundsSpace == true)
                 {
                     MultiViewBlockReference componentInstance =
                         t.GetObject(idObject, OpenMode.ForRead)
                          as MultiViewBlockReference;
                     if (componentInstance != null)
                     {
-                        bObjectExists = false;
+                        bBoundsSpace = false;
                     }
                 }
 
-                if (bObjectExists == true)
+                if (bBoundsSpace == true)
                 {
                     Stair stair =
                         t.GetObject(idObject, OpenMode.ForRead)
                          as Stair;
                     if (stair != null)
                     {
-                        bObjectExists = false;
+                        bBoundsSpace = false;
                     }
                 }
 
@@ -278,7 +278,7 @@ namespace AecSpaceOffsetStandardDIN
                 // transaction normally.
                 t.Commit();
             }
-            return bObjectExists;
+            return bBoundsSpace;
         }
     }
     #endregion
