@@ -13,7 +13,6 @@ using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.ApplicationServices;
 using Autodesk.Aec.PropertyData.DatabaseServices;
 using Autodesk.Aec.Arch.DatabaseServices;
-using Surface = Autodesk.Aec.Arch.DatabaseServices.Surface;
 
 using Autodesk.Aec.SpaceOffsetRulesManager;
 

@@ -138,10 +138,6 @@ namespace Autodesk.Aec.Arch.DatabaseServices
     public class Stair : DBObject
     {
     }
-
-    public class Surface : DBObject
-    {
-    }
 }
 
 namespace Autodesk.Aec.Structural.DatabaseServices
